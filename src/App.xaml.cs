@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace ObveNor
+{
+    public partial class App : Application
+    {
+    }
+}
