@@ -583,7 +583,7 @@ namespace ObveNor
       Print(tresc, null, lineSeparator, null);
 
       Print(tresc, "Kasa: " + dane.nrKasy, null, "Kasjer: " + dane.kasjer);
-      Print(tresc, null, null, dane.zak);
+      Print(tresc, null, null, dane.zakRap);
 
       Print(tresc, null, dane.podpis.RSA.Substring(0, 40), null);
       Print(tresc, null, number.ToString(), null);

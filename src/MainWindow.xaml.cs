@@ -30,6 +30,9 @@ namespace ObveNor
         private const string appdataFilters = "Plik danych programu (*.xml)|*.xml|Wszystkie pliki (*.*)|*.*";
         private const string openAppdataTitle = "Otwórz plik danych programu";
         private const string saveAppdataTitle = "Zapisz plik danych programu";
+        private const string documentExtension = "txt";
+        private const string documentFilters = "Plik tekstowy (*.txt)|*.txt|Wszystkie pliki (*.*)|*.*";
+        private const string saveDocumentTitle = "Zapisz podgląd dokumentu";
 
         public MainWindow()
         {
@@ -125,6 +128,10 @@ namespace ObveNor
         private string SaveAppdataFile()
         {
             return SaveFile(appdataExtension, appdataFilters, saveAppdataTitle);
+        }
+        private string SaveDocumentFile()
+        {
+            return SaveFile(documentExtension, documentFilters, saveDocumentTitle);
         }
 
         private async void MainLoaded(object sender, RoutedEventArgs e)
@@ -592,7 +599,7 @@ namespace ObveNor
             };
             if (window.ShowDialog() == true)
             {
-                foreach (var towar in window.WybraneTowary)
+                foreach (Towar towar in window.WybraneTowary)
                 {
                     // Products already linked to the group are skipped, so choosing them again
                     // does not create duplicate links.
@@ -929,6 +936,21 @@ namespace ObveNor
         }
         private void ZapiszDokumentButtonClick(object sender, RoutedEventArgs e)
         {
+            try
+            {
+                if (data.PodgladDokumentuKasy != null)
+                {
+                    var path = SaveDocumentFile();
+                    if (path != null)
+                    {
+                        System.IO.File.WriteAllText(path, data.PodgladDokumentuKasy.Tresc);
+                    }
+                }
+            }
+            catch (Exception exc)
+            {
+                MessageBox.Show(exc.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
     }
 }
