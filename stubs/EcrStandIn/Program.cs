@@ -203,54 +203,37 @@ namespace EcrStandIn
         }
 
         /// <summary>
-        /// Reads data.items for the modes "clear" and "replace"; null with any other mode.
+        /// Mode "clear" empties the table first; "clear" and "replace" then add or replace each item
+        /// by its key. The counter grows with each change.
         /// </summary>
-        private static List<T> Items<T>(JsonObject data, out bool clear)
+        private static JsonObject Store<TKey, T>(JsonObject data, SortedDictionary<TKey, T> table, Func<T, TKey> key, Action<T> normalize, ref long counter)
         {
             string mode = Text(data, "mode");
-            clear = mode == "clear";
-            if (!clear && mode != "replace")
-                return null;
-            return data["items"]?.Deserialize<List<T>>() ?? new List<T>();
+            if (mode != "clear" && mode != "replace")
+                return Answer(4, $"Nieprawidłowy tryb zapisu {mode}");
+            var items = data["items"]?.Deserialize<List<T>>() ?? new List<T>();
+            if (mode == "clear")
+            {
+                table.Clear();
+                counter++;
+            }
+            foreach (var item in items.Where(i => i != null))
+            {
+                normalize(item);
+                table[key(item)] = item;
+                counter++;
+            }
+            return Ok(new JsonObject { ["counter"] = counter });
         }
 
         private JsonObject SetGroups(JsonObject data)
         {
-            var items = Items<GroupRecord>(data, out bool clear);
-            if (items == null)
-                return Answer(4, "Nieprawidłowy tryb zapisu grup");
-            if (clear)
-            {
-                groups.Clear();
-                groupsCounter++;
-            }
-            foreach (var item in items.Where(i => i != null))
-            {
-                item.symbol ??= "";
-                item.name ??= "";
-                groups[(item.symbol, item.number)] = item;
-                groupsCounter++;
-            }
-            return Ok(new JsonObject { ["counter"] = groupsCounter });
+            return Store(data, groups, g => (g.symbol, g.number), g => { g.symbol ??= ""; g.name ??= ""; }, ref groupsCounter);
         }
 
         private JsonObject SetPlu(JsonObject data)
         {
-            var items = Items<PluRecord>(data, out bool clear);
-            if (items == null)
-                return Answer(4, "Nieprawidłowy tryb zapisu towarów");
-            if (clear)
-            {
-                plus.Clear();
-                pluCounter++;
-            }
-            foreach (var item in items.Where(i => i != null))
-            {
-                item.Normalize();
-                plus[item.number] = item;
-                pluCounter++;
-            }
-            return Ok(new JsonObject { ["counter"] = pluCounter });
+            return Store(data, plus, p => p.number, p => p.Normalize(), ref pluCounter);
         }
 
         private JsonObject GetGroups(JsonObject data)
