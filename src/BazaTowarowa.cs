@@ -236,14 +236,17 @@ namespace ObveNor
         }
 
         /// <summary>
-        /// Only copying is checked: a product may sit in just one group per category. A plain move
-        /// needs no check.
+        /// A product may sit in just one group per category, so any other group of the product in
+        /// the target's category is an error. A move leaves the source group, so it is not counted
+        /// then; a copy keeps it.
         /// </summary>
         public bool SprawdzPrzeniesienieTowaru(Towar towar, Grupa grupaZrodlowa, Grupa grupaDocelowa, List<string> bledy, bool kopiuj = false)
         {
             int count = bledy.Count;
-            if (kopiuj && grupaZrodlowa != grupaDocelowa && grupaZrodlowa.Kategoria.Symbol == grupaDocelowa.Kategoria.Symbol)
-                bledy.Add("Towar należy już do innej grupy w kategorii " + grupaDocelowa.Kategoria.Symbol);
+            if (grupaZrodlowa != grupaDocelowa)
+                foreach (var grupa in towar.DaneGrup)
+                    if (grupa != grupaDocelowa && (kopiuj || grupa != grupaZrodlowa) && grupa.Kategoria.Symbol == grupaDocelowa.Kategoria.Symbol)
+                        bledy.Add("Towar należy już do innej grupy w kategorii " + grupaDocelowa.Kategoria.Symbol);
             return bledy.Count == count;
         }
 
@@ -312,6 +315,12 @@ namespace ObveNor
             }
             else
             {
+                // A change of type to or from packaging moves the product into or out of
+                // Opakowania.
+                if (edycja.Typ == TypTowaru.Opakowanie && edycja.Edycja.Typ != TypTowaru.Opakowanie)
+                    Opakowania.Add(edycja.Edycja);
+                else if (edycja.Typ != TypTowaru.Opakowanie)
+                    Opakowania.Remove(edycja.Edycja);
                 towary.Remove(edycja.Edycja.Numer);
                 if (!string.IsNullOrEmpty(edycja.Edycja.KodKreskowy))
                     kody.Remove(edycja.Edycja.KodKreskowy);
@@ -346,15 +355,19 @@ namespace ObveNor
         }
 
         /// <summary>
-        /// Both category lists and the group's back-reference change together. The caller sorts.
+        /// Both category lists and the group's back-reference change together. The symbol follows
+        /// the new category, so it is re-indexed as in ZapiszDaneGrupy. The caller sorts.
         /// </summary>
         private void PrzeniesDaneGrupy(Grupa grupa, Kategoria kategoriaDocelowa)
         {
             if (grupa.Kategoria != kategoriaDocelowa)
             {
+                grupy.Remove(grupa.Symbol);
                 grupa.Kategoria.Grupy.Remove(grupa);
                 kategoriaDocelowa.Grupy.Add(grupa);
                 grupa.Kategoria = kategoriaDocelowa;
+                grupa.UpdateSymbol();
+                grupy[grupa.Symbol] = grupa;
             }
         }
 

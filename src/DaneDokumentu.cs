@@ -766,7 +766,7 @@ namespace ObveNor
           Print(tresc, null, pom, null);
           pom = "";
         }
-        else
+        else if(sep > 0)
           pom += " ";
 
         pom += adres.miejsc;
@@ -790,7 +790,7 @@ namespace ObveNor
           Print(tresc, null, pom, null);
           pom = "";
         }
-        else
+        else if(sep > 0)
           pom += " ";
 
         pom += adres.miejsc;
@@ -798,9 +798,9 @@ namespace ObveNor
 
       if(domLen > 0)
       {
-        // The leading space is not counted in this check, so a row can reach 43 characters. For
-        // example, a 38-character row plus " 12/3" is 43.
-        if(pom.Length + domLen > lineWidth)
+        // The leading space is counted too, so a row never passes 42 characters. For example, a
+        // 38-character row plus " 12/3" is 43 and the number goes to a new row.
+        if(pom.Length + domLen1 > lineWidth)
         {
           Print(tresc, null, pom, null);
           pom = "";

@@ -64,9 +64,9 @@ namespace ObveNor
                 foreach (ResponseGetPLUCode kod in towar.barcodes)
                     if (kod.barcode != KodKreskowy)
                         KodyDodatkowe.Add(new KodDodatkowy(kod));
-            // Only the packaging PLU number is stored here. DaneOpak has to be resolved from it
-            // elsewhere.
-            Opakowanie = Typ == TypTowaru.Towar ? towar.package.Value : 0;
+            // Only the packaging PLU number is stored here; a record without one gives 0. DaneOpak
+            // has to be resolved from it elsewhere.
+            Opakowanie = Typ == TypTowaru.Towar ? towar.package ?? 0 : 0;
             // Group symbols are joined into one text, for example groups 1 and 3 become "1,3".
             // DaneGrup stays empty until it is resolved.
             Grupy = towar.groups != null
@@ -508,7 +508,7 @@ namespace ObveNor
                 // Packaging is kept only for goods, not for packaging items, and only when its PLU
                 // number is above zero. Otherwise the link is cleared, so the old packaging loses
                 // this item from its linked list and no new one gains it.
-                Edycja.DaneOpak = Typ == TypTowaru.Towar && DaneOpak.Numer > 0 ? DaneOpak : null;
+                Edycja.DaneOpak = Typ == TypTowaru.Towar && DaneOpak?.Numer > 0 ? DaneOpak : null;
                 Edycja.DaneOpak?.PowiazaneTowary.Add(Edycja);
             }
             // This snapshot of the original's extra codes starts as the removal list. Every code

@@ -18,9 +18,13 @@ namespace ObveNor
 		public static readonly DependencyProperty UkrytaProperty = DependencyProperty.Register("Ukryta", typeof(bool), typeof(Kategoria));
 		public static readonly DependencyProperty GrupyProperty = DependencyProperty.Register("Grupy", typeof(ObservableCollection<Grupa>), typeof(Kategoria), new PropertyMetadata());
 
+		/// <summary>
+		/// Numer starts at its default, which fires no change, so the symbol is set here.
+		/// </summary>
 		public Kategoria()
 		{
 			Grupy = new ObservableCollection<Grupa>();
+			UpdateSymbol();
 		}
 
 		public Kategoria(ResponseGetCategoriesItem kategoria) : this()

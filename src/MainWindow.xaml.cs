@@ -192,7 +192,7 @@ namespace ObveNor
             this.DataContext = data;
             await data.Init();
         }
-        private void PlikOtworzMenuClick(object sender, RoutedEventArgs e)
+        private async void PlikOtworzMenuClick(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -204,6 +204,8 @@ namespace ObveNor
                     data = XmlHelper.Deserialize<AppData>(path);
                     dataFile = path;
                     this.DataContext = data;
+                    // As at startup and after New, the opened state runs its Init once bound.
+                    await data.Init();
                 }
             }
             catch (Exception exc)

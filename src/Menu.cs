@@ -18,9 +18,13 @@ namespace ObveNor
 		public static readonly DependencyProperty NazwaProperty = DependencyProperty.Register("Nazwa", typeof(string), typeof(Menu));
 		public static readonly DependencyProperty PowiazaneTowaryProperty = DependencyProperty.Register("PowiazaneTowary", typeof(ObservableCollection<Towar>), typeof(Menu), new PropertyMetadata());
 
+		/// <summary>
+		/// Numer starts at its default, which fires no change, so the symbol is set here.
+		/// </summary>
 		public Menu()
 		{
 			PowiazaneTowary = new ObservableCollection<Towar>();
+			UpdateSymbol();
 		}
 
 		public Menu(ResponseGetMenuListItem menu) : this()

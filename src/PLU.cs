@@ -16,8 +16,12 @@ namespace ObveNor
 		public static readonly DependencyProperty TylkoTowarProperty = DependencyProperty.Register("TylkoTowar", typeof(bool), typeof(PLU));
 		public static readonly DependencyProperty TylkoOpakowanieProperty = DependencyProperty.Register("TylkoOpakowanie", typeof(bool), typeof(PLU));
 
+		/// <summary>
+		/// Numer starts at its default, which fires no change, so the symbol is set here.
+		/// </summary>
 		public PLU()
 		{
+			UpdateSymbol();
 		}
 
 		public PLU(ResponseGetPluListItem plu) : this()

@@ -85,7 +85,8 @@ namespace ObveNor
                 Results = new List<DaneKasy>();
 
                 // Replies keep being read until one read waits ReadTimeout with no data. A reply
-                // that fails to parse is dropped and reading continues.
+                // that fails to parse is dropped and reading continues; any other read error ends
+                // the search with that error.
                 while (true)
                 {
                     try
@@ -98,7 +99,7 @@ namespace ObveNor
                     {
                         break;
                     }
-                    catch
+                    catch (Newtonsoft.Json.JsonException)
                     {
                     }
                     token.ThrowIfCancellationRequested();

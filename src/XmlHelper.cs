@@ -15,11 +15,17 @@ namespace ObveNor
             // they are.
             var ser = obj as ISerializable;
             ser?.BeforeSerialization();
-            var xmlSerializer = new XmlSerializer(typeof(T));
-            xmlSerializer.Serialize(stream, obj);
-            // If Serialize throws, AfterSerialization is not called, and obj keeps the state set
-            // by BeforeSerialization.
-            ser?.AfterSerialization();
+            try
+            {
+                var xmlSerializer = new XmlSerializer(typeof(T));
+                xmlSerializer.Serialize(stream, obj);
+            }
+            finally
+            {
+                // Runs even if Serialize throws, so obj never keeps the state set by
+                // BeforeSerialization.
+                ser?.AfterSerialization();
+            }
         }
 
         public static Byte[] Serialize<T>(T obj)
