@@ -97,14 +97,14 @@ namespace ObveNor
 		public static string Format(string json, string indentString = "    ", bool format = true)
 		{
 			int indent = 0;
-			bool quoted = false;
 			bool escaped = false;
+			bool quoted = false;
 			bool newline = false;
 			StringBuilder sb = new StringBuilder();
 			for (int i = 0; i < json.Length; i++)
 			{
 				char ch = json[i];
-				if (!escaped)
+				if (!quoted)
 				{
 					if ((ch != ' ') && (ch != '\t') && (ch != '\r') && (ch != '\n'))
 					{
@@ -129,9 +129,9 @@ namespace ObveNor
 						}
 						else if (ch == '\"')
 						{
-							// Here escaped means being inside a string literal; characters are
-							// copied as they are until the closing quote.
-							escaped = true;
+							// Inside a string literal characters are copied as they are until the
+							// closing quote.
+							quoted = true;
 						}
 						else if (ch == ',')
 						{
@@ -150,13 +150,13 @@ namespace ObveNor
 					if (ch == '\\')
 					{
 						// Toggles so that a double backslash does not escape the following quote.
-						quoted = !quoted;
+						escaped = !escaped;
 					}
 					else
 					{
-						if ((ch == '\"') && (!quoted))
-							escaped = false;
-						quoted = false;
+						if ((ch == '\"') && (!escaped))
+							quoted = false;
+						escaped = false;
 					}
 				}
 			}
