@@ -131,8 +131,8 @@ namespace ObveNor
     {
       if(Dane != null) return;
 
-      string result = Config.Instance.GetDocumentFile(number, PamiecChr, Jpkid);
-      Dane = JsonHelper.Deserialize<ResponseReadJpkidResult>(result);
+      string file = Config.Instance.GetDocumentFile(number, PamiecChr, Jpkid);
+      Dane = JsonHelper.Deserialize<ResponseReadJpkidResult>(file);
 
       // Only these six type codes produce a preview. For any other code Dane is still set, but
       // NrDok, Data, Info and Tresc stay as they were.
@@ -166,7 +166,7 @@ namespace ObveNor
 
       string stPTU = "";
       StringBuilder tresc = new StringBuilder();
-      var StPTU = new Dictionary<string, decimal>();
+      var stawkiPTU = new Dictionary<string, decimal>();
 
       PrepareNazwaPod(tresc, paragon.dokument.podmiot1.nazwaPod);
       PrepareAdres(tresc, paragon.dokument.podmiot1.adresPod);
@@ -231,14 +231,14 @@ namespace ObveNor
         Print(tresc, "SUMA OPUST/NARZUT", null, $"{dane.podsum.sumaOpust / 100.0M:F2}");
 
       // stPTU collects, one character per rate, the ids whose value is a string; these rates have
-      // no percentage. StPTU maps every other id to its rate in hundredths of a percent. The
+      // no percentage. stawkiPTU maps every other id to its rate in hundredths of a percent. The
       // lookups further on use IndexOf, so each id is expected to be a single character.
       foreach (TPtuItem ptu in dane.stPTU)
       {
         if(ptu.wart is string)
           stPTU += ptu.id;
         else 
-          StPTU[ptu.id] = Convert.ToDecimal(ptu.wart);
+          stawkiPTU[ptu.id] = Convert.ToDecimal(ptu.wart);
       }
 
       foreach (TBruttoVatPtu item in dane.podsum.sumaNetto)
@@ -249,12 +249,12 @@ namespace ObveNor
         Print(tresc, $"SP.{prefix}.{item.idStPTU}", null, $"{item.brutto / 100.0M:F2}");
       }
   
-      // Tax amounts are listed only for rates with a numeric percentage. StPTU must hold each such
-      // id, or the indexer throws KeyNotFoundException.
+      // Tax amounts are listed only for rates with a numeric percentage. stawkiPTU must hold each
+      // such id, or the indexer throws KeyNotFoundException.
       foreach (TBruttoVatPtu item in dane.podsum.sumaNetto)
       {
         if(stPTU.IndexOf(item.idStPTU) < 0)
-          Print(tresc, $"PTU {item.idStPTU} {StPTU[item.idStPTU] / 100.0M:F2}", null, $"{item.vat / 100.0M:F2}");
+          Print(tresc, $"PTU {item.idStPTU} {stawkiPTU[item.idStPTU] / 100.0M:F2}", null, $"{item.vat / 100.0M:F2}");
       }
 
       Print(tresc, "SUMA PTU", null, $"{dane.podsum.sumaPod / 100.0M:F2}");
@@ -347,7 +347,7 @@ namespace ObveNor
 
       string stPTU = "";
       StringBuilder tresc = new StringBuilder();
-      var StPTU = new Dictionary<string, decimal>();
+      var stawkiPTU = new Dictionary<string, decimal>();
 
       Print(tresc, $"NR JPKID: {dane.JPKID:D5}", null, $"NR DOK: {dane.nrDok}");
       Print(tresc, null, "PODGLĄD DOKUMENTU Z BAZY DANYCH KASY", null);
@@ -404,7 +404,7 @@ namespace ObveNor
           if (ptu.wart is string)
             stPTU += ptu.id;
           else
-            StPTU[ptu.id] = Convert.ToDecimal(ptu.wart);
+            stawkiPTU[ptu.id] = Convert.ToDecimal(ptu.wart);
         }
 
         foreach (TBruttoVatPtu item in dane.podsum.sumaNetto)
@@ -417,7 +417,7 @@ namespace ObveNor
         foreach (TBruttoVatPtu item in dane.podsum.sumaNetto)
         {
           if (stPTU.IndexOf(item.idStPTU) < 0)
-            Print(tresc, $"PTU {item.idStPTU} {StPTU[item.idStPTU] / 100.0M:F2}", null, $"{item.vat / 100.0M:F2}");
+            Print(tresc, $"PTU {item.idStPTU} {stawkiPTU[item.idStPTU] / 100.0M:F2}", null, $"{item.vat / 100.0M:F2}");
         }
 
         Print(tresc, "SUMA PTU", null, $"{dane.podsum.sumaPod / 100.0M:F2}");
