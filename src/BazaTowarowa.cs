@@ -193,7 +193,7 @@ namespace ObveNor
         /// Null is looked up as empty. Any entry other than the original extra code is a conflict,
         /// including the main barcode of the same product.
         /// </summary>
-        public bool SprawdzDaneKoduDodatkoweg(KodDodatkowy edycja, List<string> bledy)
+        public bool SprawdzDaneKoduDodatkowego(KodDodatkowy edycja, List<string> bledy)
         {
             int count = bledy.Count;
             edycja.Sprawdz(bledy);
@@ -214,9 +214,9 @@ namespace ObveNor
             int count = bledy.Count;
             if (grupa.Kategoria != kategoriaDocelowa)
             {
-                foreach (var numer in kategoriaDocelowa.Grupy)
+                foreach (var istniejaca in kategoriaDocelowa.Grupy)
                 {
-                    if (grupa.Numer == numer.Numer)
+                    if (grupa.Numer == istniejaca.Numer)
                         bledy.Add($"Kategoria {kategoriaDocelowa.Symbol} zawiera już grupę o numerze {grupa.Numer}");
                 }
             }

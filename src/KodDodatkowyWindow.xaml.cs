@@ -47,7 +47,7 @@ namespace ObveNor
         private void ZapiszButtonClick(object sender, RoutedEventArgs e)
         {
             var bledy = new List<string>();
-            Towar?.Baza?.SprawdzDaneKoduDodatkoweg(Dane, bledy);
+            Towar?.Baza?.SprawdzDaneKoduDodatkowego(Dane, bledy);
             if (bledy.Count > 0)
                 MessageBox.Show(string.Join(Environment.NewLine, bledy), Title, MessageBoxButton.OK, MessageBoxImage.Error);
             else
