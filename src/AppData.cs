@@ -569,8 +569,7 @@ namespace ObveNor
                 try
                 {
                     Busy = true;
-                    var result = await OdswiezDostepneDaneKasProcAsync();
-                    return result;
+                    return await OdswiezDostepneDaneKasProcAsync();
                 }
                 finally
                 {

@@ -207,10 +207,10 @@ namespace ObveNor
         public static readonly DependencyProperty KodKreskowyProperty = DependencyProperty.Register(nameof(KodKreskowy), typeof(string), typeof(Towar), new PropertyMetadata());
         public static readonly DependencyProperty KodyDodatkoweProperty = DependencyProperty.Register(nameof(KodyDodatkowe), typeof(ObservableCollection<KodDodatkowy>), typeof(Towar), new PropertyMetadata());
         public static readonly DependencyProperty OpakowanieProperty = DependencyProperty.Register(nameof(Opakowanie), typeof(int), typeof(Towar), new PropertyMetadata());
-        public static readonly DependencyProperty DaneOpakProperty = DependencyProperty.Register(nameof(DaneOpak), typeof(Towar), typeof(Towar), new PropertyMetadata((PropertyChangedCallback)null));
+        public static readonly DependencyProperty DaneOpakProperty = DependencyProperty.Register(nameof(DaneOpak), typeof(Towar), typeof(Towar), new PropertyMetadata());
         public static readonly DependencyProperty PowiazaneTowaryProperty = DependencyProperty.Register(nameof(PowiazaneTowary), typeof(ObservableCollection<Towar>), typeof(Towar), new PropertyMetadata());
         public static readonly DependencyProperty GrupyProperty = DependencyProperty.Register(nameof(Grupy), typeof(string), typeof(Towar), new PropertyMetadata());
-        public static readonly DependencyProperty DaneGrupProperty = DependencyProperty.Register(nameof(DaneGrup), typeof(ObservableCollection<Grupa>), typeof(Towar), new PropertyMetadata((PropertyChangedCallback)null));
+        public static readonly DependencyProperty DaneGrupProperty = DependencyProperty.Register(nameof(DaneGrup), typeof(ObservableCollection<Grupa>), typeof(Towar), new PropertyMetadata());
 
         /// <summary>
         /// Aktualizuj nazwę unikalną przy zmianie nazwy.

@@ -22,8 +22,7 @@ namespace ObveNor
         /// </summary>
         public static Point GetMousePosition(Visual relativeTo)
         {
-            Win32Point w;
-            w = new Win32Point();
+            var w = new Win32Point();
             GetCursorPos(ref w);
 
             return relativeTo.PointFromScreen(new Point(w.X, w.Y));

@@ -308,9 +308,6 @@ namespace ObveNor
         public bool oper { get; set; }
         public List<TZawartoscWydruku> opis { get; set; }
         public long? oplata { get; set; }
-        /// <summary>
-        /// TTowarRabatNarzut is not declared here, so it must come from another file.
-        /// </summary>
         public TTowarRabatNarzut rabat { get; set; }
         public long? wartUlgi { get; set; }
     }
