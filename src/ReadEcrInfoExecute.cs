@@ -13,7 +13,7 @@ namespace ObveNor
     {
         private TcpClient client = null;
 
-        public string Addresss { get; protected set; }
+        public string Address { get; protected set; }
         public int Port { get; protected set; }
 
         public DaneKasy Result { get; protected set; } = null;
@@ -22,7 +22,7 @@ namespace ObveNor
         public ReadEcrInfoExecute(ProgressInfo progress, string address, int port)
             : base(progress)
         {
-            this.Addresss = address;
+            this.Address = address;
             this.Port = port;
         }
 
@@ -58,7 +58,7 @@ namespace ObveNor
 
                 var token = GetCancellationToken();
 
-                await client.ConnectAsync(Addresss, Port);
+                await client.ConnectAsync(Address, Port);
 
                 // The endpoint that was actually connected is kept here. Later sessions use this
                 // resolved address rather than the host string that was passed in.

@@ -43,31 +43,31 @@ namespace ObveNor
 
                 var token = GetCancellationToken();
 
-                foreach (var i in NetworkInterface.GetAllNetworkInterfaces())
+                foreach (var networkInterface in NetworkInterface.GetAllNetworkInterfaces())
                 {
-                    if ((i.OperationalStatus == OperationalStatus.Up) && (i.NetworkInterfaceType != NetworkInterfaceType.Loopback))
+                    if ((networkInterface.OperationalStatus == OperationalStatus.Up) && (networkInterface.NetworkInterfaceType != NetworkInterfaceType.Loopback))
                     {
-                        foreach (var au in i.GetIPProperties().UnicastAddresses)
+                        foreach (var unicast in networkInterface.GetIPProperties().UnicastAddresses)
                         {
-                            if (au.Address.AddressFamily == AddressFamily.InterNetwork)
+                            if (unicast.Address.AddressFamily == AddressFamily.InterNetwork)
                             {
-                                byte[] abyte = au.Address.GetAddressBytes();
-                                byte[] mbyte = au.IPv4Mask.GetAddressBytes();
+                                byte[] addressBytes = unicast.Address.GetAddressBytes();
+                                byte[] maskBytes = unicast.IPv4Mask.GetAddressBytes();
 
-                                if ((abyte != null) && (abyte.Length == 4) && (mbyte != null) && (mbyte.Length == 4))
+                                if ((addressBytes != null) && (addressBytes.Length == 4) && (maskBytes != null) && (maskBytes.Length == 4))
                                 {
-                                    for (int i4 = 0; i4 < 4; ++i4)
+                                    for (int i = 0; i < 4; ++i)
                                     {
-                                        abyte[i4] |= (byte)(mbyte[i4] ^ 0xFF);
+                                        addressBytes[i] |= (byte)(maskBytes[i] ^ 0xFF);
                                     }
 
-                                    IPEndPoint epc = new IPEndPoint(new IPAddress(abyte), 5002);
+                                    IPEndPoint broadcast = new IPEndPoint(new IPAddress(addressBytes), 5002);
 
                                     try
                                     {
                                         // A send that fails on one interface is ignored, so the
                                         // remaining interfaces are still tried.
-                                        await client.SendAsync(epc, "INFO", WriteTimeout, token);
+                                        await client.SendAsync(broadcast, "INFO", WriteTimeout, token);
                                     }
                                     catch
                                     {

@@ -149,12 +149,12 @@ namespace ObveNor
             // already linked to the group are skipped.
             if (WybraneTowary?.Count > 1)
             {
-                foreach (var z in WybraneTowary)
+                foreach (var item in WybraneTowary)
                 {
-                    var w = z as Towar;
-                    if (Grupa != null && !Grupa.PowiazaneTowary.Contains(w))
+                    var towar = item as Towar;
+                    if (Grupa != null && !Grupa.PowiazaneTowary.Contains(towar))
                     {
-                        Grupa?.SprawdzPowiazanie(w, msgList);
+                        Grupa?.SprawdzPowiazanie(towar, msgList);
                     }
                 }
             }
