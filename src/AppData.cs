@@ -1210,16 +1210,16 @@ namespace ObveNor
         /// </summary>
         public void GenerujObrazNaglowka()
         {
-            int originalWidth, originalHeigth;
+            int originalWidth, originalHeight;
             double scale = SkalujObraz;
 
             if (ObrazOryginalny != null)
             {
                 originalWidth = ObrazOryginalny.PixelWidth;
-                originalHeigth = ObrazOryginalny.PixelHeight;
+                originalHeight = ObrazOryginalny.PixelHeight;
 
                 // The longer side drives the fitting. A square image is fitted by its width.
-                if (originalWidth >= originalHeigth)
+                if (originalWidth >= originalHeight)
                 {
                     if ((ZmniejszObraz && originalWidth > 384) ||
                         (PowiekszObraz && originalWidth < 384))
@@ -1232,10 +1232,10 @@ namespace ObveNor
                 }
                 else
                 {
-                    if ((ZmniejszObraz && originalHeigth > 384) ||
-                        (PowiekszObraz && originalHeigth < 384))
+                    if ((ZmniejszObraz && originalHeight > 384) ||
+                        (PowiekszObraz && originalHeight < 384))
                     {
-                        scale = scale * 384 / originalHeigth;
+                        scale = scale * 384 / originalHeight;
                     }
                 }
 

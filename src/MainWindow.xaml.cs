@@ -25,7 +25,7 @@ namespace ObveNor
         private const string openDatabaseTitle = "Otwórz plik bazy towarowej";
         private const string saveDatabaseTitle = "Zapisz plik bazy towarowej";
         private const string graphicsFilters = "Pliki obrazów (bmp,gif,jpg,png)|*.bmp;*.gif;*.jpg;*.png|Wszystkie pliki (*.*)|*.*";
-        private const string openGrahicsTitle = "Otwórz plik obrazu";
+        private const string openGraphicsTitle = "Otwórz plik obrazu";
         private const string appdataExtension = "xml";
         private const string appdataFilters = "Plik danych programu (*.xml)|*.xml|Wszystkie pliki (*.*)|*.*";
         private const string openAppdataTitle = "Otwórz plik danych programu";
@@ -119,7 +119,7 @@ namespace ObveNor
         }
         private string OpenGraphicsFile()
         {
-            return OpenFile(graphicsFilters, openGrahicsTitle);
+            return OpenFile(graphicsFilters, openGraphicsTitle);
         }
         private string OpenAppdataFile()
         {
@@ -642,7 +642,7 @@ namespace ObveNor
         /// This is the Preview event, so it fires before the list updates its selection. That lets
         /// it capture a multi-selection before the click collapses it to a single row.
         /// </summary>
-        private void TowaryGrupyPrevieMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void TowaryGrupyPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             var listView = (ListView)sender;
             towaryGrupyDragStart = e.GetPosition(null);
