@@ -8,7 +8,7 @@ namespace ObveNor
 {
 	/// <summary>
 	/// Group inside a category. Its symbol is the category symbol followed by a two-digit number,
-	/// for example K03 and 7 give K0307.
+	/// for example A and 7 give A07.
 	/// </summary>
 	public class Grupa : DependencyObject, ISerializable
 	{
