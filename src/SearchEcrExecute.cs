@@ -95,7 +95,7 @@ namespace ObveNor
                         // Item1 is used as the endpoint and Item2 as the parsed reply.
                         Results.Add(new DaneKasy(response.Item1, response.Item2));
                     }
-                    catch (TimeoutException e)
+                    catch (TimeoutException)
                     {
                         break;
                     }
@@ -106,7 +106,7 @@ namespace ObveNor
                 }
             }
 
-            catch (TimeoutException e)
+            catch (TimeoutException)
             {
                 // Ignoruj wyjątki.
             }
